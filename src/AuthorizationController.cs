@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using Norbefen.ESignal.Plugin.Models;
+using Norbefen.ESignal.Plugin.Common;
 
 namespace Norbefen.ESignal.Plugin
 {
@@ -18,7 +19,7 @@ namespace Norbefen.ESignal.Plugin
         public static NorbefenAccessToken GetAccessToken(string authCode)
         {
             NorbefenAccessToken accessToken = null;
-            String mUrl = "https://api.brokerage.example/v1/oauth/accesstoken?grant_type=authorization_code";
+            String mUrl = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_ACCESS_CODE;
 
             // Validate Authorization Code.
             if (String.IsNullOrEmpty(authCode))

@@ -3,9 +3,10 @@ namespace Norbefen.ESignal.Plugin.Common
     public static class NorbefenApplicationConstants
     {
         /// <summary>
-        /// Resource paths below are appended to this base.
+        /// Resource paths below are appended to this base: the setting NORBEFEN_BASE_URI (an
+        /// environment variable), else the service's own address.
         /// </summary>
-        public const string BASE_URI = "https://api.brokerage.example/";
+        public static readonly string BASE_URI = System.Environment.GetEnvironmentVariable("NORBEFEN_BASE_URI") ?? "https://api.brokerage.example/";
 
         public const string ESIGNAL_APP_USERNAME = "YOUR_CLIENT_ID";
         public const string ESIGNAL_APP_PASSWORD = "YOUR_CLIENT_SECRET";

@@ -3,11 +3,8 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Norbefen.ESignal.Plugin.Api;
-using Norbefen.ESignal.Plugin.Api.Models;
 using Norbefen.ESignal.Plugin.Extensions;
 using Norbefen.ESignal.Plugin.Models;
-using Norbefen.ESignal.Plugin.Utility;
 
 namespace Norbefen.ESignal.Plugin.Common
 {

@@ -7,6 +7,7 @@ using System.Net;
 using System.Text;
 using System.Xml.Linq;
 using Norbefen.ESignal.Plugin.Extensions;
+using Norbefen.ESignal.Plugin.Common;
 using Norbefen.ESignal.Plugin.Models;
 
 namespace Norbefen.ESignal.Plugin.Controllers
@@ -45,7 +46,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         /// <returns></returns>
         public static List<NorbefenQuote> GetQuotesForSymbols(List<string> symbols, NorbefenConnectionSettings settings)
         {
-            string urlQuote = "https://api.brokerage.example//v1/markets/quotes";
+            string urlQuote = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_QUOTES;
             // The list exists before the try, so quotes parsed before a failure are still
             // returned. An error never reaches the caller; it only shortens the list.
             List<NorbefenQuote> quotesList = new List<NorbefenQuote>();

@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Xml.Linq;
 using Norbefen.ESignal.Plugin.Exceptions;
+using Norbefen.ESignal.Plugin.Common;
 using Norbefen.ESignal.Plugin.Extensions;
 using Norbefen.ESignal.Plugin.Models;
 
@@ -25,7 +26,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         public static NorbefenOrder CreateOrder(NorbefenOrder order, NorbefenConnectionSettings settings)
         {
 
-            string urlOrder = "https://api.brokerage.example/v1/accounts/{account_id}/orders".Replace("{account_id}", Convert.ToString(order.AccountNumber));
+            string urlOrder = (NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_CREATE_ORDER).Replace("{account_id}", Convert.ToString(order.AccountNumber));
 
             using (WebClient client = new WebClient())
             {
@@ -160,7 +161,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
                 }
             }
 
-            string urlOrder = "https://api.brokerage.example/v1/accounts/{account_id}/orders/{id}".Replace("{account_id}", Convert.ToString(order.AccountNumber));
+            string urlOrder = (NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_CHANGE_ORDER).Replace("{account_id}", Convert.ToString(order.AccountNumber));
             urlOrder = urlOrder.Replace("{id}", Convert.ToString(order.Id));
 
             using (WebClient client = new WebClient())
@@ -233,7 +234,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         /// <returns></returns>
         public static bool CancelOrder(long orderId, NorbefenConnectionSettings settings)
         {
-            string urlOrder = "https://api.brokerage.example/v1/accounts/{account_id}/orders/{id}";
+            string urlOrder = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_CANCEL_ORDER;
             string userAccountNumber = null;
             // first of all we have to get an account ID for the order.
 
@@ -322,7 +323,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         {
             // The id, type, symbol, side, quantity, status, duration, class and the fill elements
             // are read without presence checks, so a reply lacking any of them throws.
-            string urlOrder = "https://api.brokerage.example//v1/accounts/{account_id}/orders/{id}";
+            string urlOrder = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_ORDER;
             NorbefenOrder order = null;
             try
             {

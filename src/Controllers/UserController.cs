@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Text;
 using Norbefen.ESignal.Plugin.Models;
+using Norbefen.ESignal.Plugin.Common;
 using Norbefen.ESignal.Plugin.Extensions;
 using System.Linq;
 
@@ -26,7 +27,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
 
             // Downloads the profile and its accounts. The result is never null when the method
             // returns, because every failure is thrown instead.
-            string address = "https://api.norbefen.com//v1/user/profile";
+            string address = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_USER_PROFILE;
             NorbefenUserProfile profile = null;
       
 
@@ -115,7 +116,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         /// </summary>
         public static List<NorbefenOrder> GetUserOrders(NorbefenConnectionSettings settings)
         {
-            string address = "https://api.norbefen.com//v1/user/orders";
+            string address = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_USER_ORDERS;
             List<NorbefenOrder> orders = new List<NorbefenOrder>();
 
             try{
@@ -346,7 +347,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         {
 
 
-            string address = "https://api.norbefen.com//v1/user/positions";
+            string address = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_USER_POSITIONS;
             List<NorbefenPosition> postions = new List<NorbefenPosition> ();
             
 
@@ -434,7 +435,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
         public static List<NorbefenBalance> GetUserBalances(NorbefenConnectionSettings settings){
 
 
-            string address = "https://api.norbefen.com//v1/user/balances";
+            string address = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_USER_BALANCES;
             List<NorbefenBalance> balances = new List<NorbefenBalance>();
 
             try{

@@ -1,5 +1,3 @@
-using Norbefen.ESignal.Plugin.Api.Extensions;
-
 namespace Norbefen.ESignal.Plugin.Extensions
 {
     internal struct AdditionalOrderFields

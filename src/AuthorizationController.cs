@@ -36,9 +36,7 @@ namespace Norbefen.ESignal.Plugin
                 {
                     //Send a POST request to norbefen Authorization Server to retrive Access_Token.
                     string authHeader = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("YOUR_CLIENT_ID:YOUR_CLIENT_SECRET"));
-                    // XML is asked for, but the body is read below as flat JSON text, so the
-                    // parsing depends on what the server actually sends back.
-                    wc.Headers.Add(System.Net.HttpRequestHeader.Accept, "application/xml");
+                    wc.Headers.Add(System.Net.HttpRequestHeader.Accept, "application/json");
                     wc.Headers.Add(HttpRequestHeader.ContentType, "application/x-www-form-urlencoded");
                     wc.Headers.Add(HttpRequestHeader.Authorization, authHeader);
                     NameValueCollection post = new NameValueCollection();

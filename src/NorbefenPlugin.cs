@@ -187,6 +187,7 @@ namespace Norbefen.ESignal.Plugin
 
         public void PlaceOrder(OrderData order, IMethodRequest request)
         {
+            bool succeeded = false;
             try
             {
                 NorbefenOrder norbefenOrder = ((PluginOrderData) order).getDataAsNorbefenData();
@@ -226,6 +227,7 @@ namespace Norbefen.ESignal.Plugin
                 // fails, the request has already succeeded, and the catch only logs and clears the
                 // flag.
                 request.Succeeded(Convert.ToString(norbefenOrder.Id));
+                succeeded = true;
 
                 //Get The Placed Order Information.
                 norbefenOrder = OrderController.GetOrder(norbefenOrder.Id, norbefenOrder.AccountNumber, currentConnSettings);
@@ -242,13 +244,17 @@ namespace Norbefen.ESignal.Plugin
             catch (Exception e)
             {
                 SendMessage("Error placing the order: " + e.Message);
-                request.Failed("Error placing the order: " + e.Message);
+                if (!succeeded)
+                {
+                    request.Failed("Error placing the order: " + e.Message);
+                }
                 refreshController.isOrderQueued = false;
             }
         }
 
         public void ReplaceOrder(OrderData order, IMethodRequest request)
         {
+            bool succeeded = false;
             try
             {
                 refreshController.isOrderQueued = true;
@@ -265,6 +271,7 @@ namespace Norbefen.ESignal.Plugin
                     // The host is given its own original ID, even when the server created a new
                     // order.
                     request.Succeeded(Convert.ToString(order.Id));
+                    succeeded = true;
 
                     //If the order is partially filled, then we have to handle update and create of a new order.
                     norbefenOrder = OrderController.GetOrder(norbefenOrder.Id, norbefenOrder.AccountNumber, currentConnSettings);
@@ -294,7 +301,10 @@ namespace Norbefen.ESignal.Plugin
             catch (Exception e)
             {
                 SendMessage("Error modifying order: " + e.Message);
-                request.Failed("Error updating the order: " + e.Message);
+                if (!succeeded)
+                {
+                    request.Failed("Error updating the order: " + e.Message);
+                }
                 refreshController.isOrderQueued = false;
             }
         }
@@ -560,11 +570,15 @@ namespace Norbefen.ESignal.Plugin
                     object value = orderTicket.Type.Value.Value;
                     IPriceControl trailAmount = (IPriceControl) orderTicket.GetCustomControl("Amount");
                     // Market and Even orders carry no net amount, so the Amount control is locked
-                    // for them.
+                    // for them and unlocked for the others.
                     if ((value.GetType() == typeof(StandardOrderType) && (StandardOrderType)value == StandardOrderType.Market) ||
                           (value.GetType() == typeof(ZennorixSupportedOrderTypes) && (ZennorixSupportedOrderTypes)value == ZennorixSupportedOrderTypes.Even))
                     {
                         trailAmount.IsReadonly = true;
+                    }
+                    else
+                    {
+                        trailAmount.IsReadonly = false;
                     }
                 }
             }

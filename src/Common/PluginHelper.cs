@@ -25,9 +25,9 @@ namespace Norbefen.ESignal.Plugin.Common
             }
             else
             {
-                // With no expiry day, uses the first Saturday on or after the 15th. If the 15th is
-                // a Wednesday, this gives the 18th.
-                var tmpDate = new DateTime(symbol.ESignalSymbol.ExpirationYear, symbol.ESignalSymbol.ExpirationMonth, 15);
+                // With no expiry day, uses the Saturday after the third Friday, the first Saturday
+                // on or after the 16th. If the 15th is a Saturday, this gives the 22nd.
+                var tmpDate = new DateTime(symbol.ESignalSymbol.ExpirationYear, symbol.ESignalSymbol.ExpirationMonth, 16);
                 while (tmpDate.DayOfWeek != DayOfWeek.Saturday) tmpDate = tmpDate.AddDays(1);
                 expiryDate = tmpDate;
             }
@@ -49,7 +49,7 @@ namespace Norbefen.ESignal.Plugin.Common
 
             // Only symbols with the "O:" prefix are converted; anything else is returned
             // unchanged.
-            if (symbol.Substring(0, 2) != "O:")
+            if (!symbol.StartsWith("O:"))
                 return symbol;
 
             var regex = new System.Text.RegularExpressions.Regex(@"\d+");
@@ -84,7 +84,7 @@ namespace Norbefen.ESignal.Plugin.Common
             }
             else
             {
-                var tmpDate = new DateTime(year, month, 15);
+                var tmpDate = new DateTime(year, month, 16);
                 while (tmpDate.DayOfWeek != DayOfWeek.Saturday) tmpDate = tmpDate.AddDays(1);
                 expiryDay = tmpDate.Day;
             }

@@ -163,8 +163,9 @@ namespace Norbefen.ESignal.Plugin.Controllers
         private void bwProfile_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            // The plugin may have been disposed while the call was running.
-            if (e == null || worker == null || norbefenPlugin == null)
+            // The plugin may have been disposed while the call was running, or is while this runs.
+            NorbefenPlugin plugin = norbefenPlugin;
+            if (e == null || worker == null || plugin == null)
             {
                 return;
             }
@@ -175,14 +176,14 @@ namespace Norbefen.ESignal.Plugin.Controllers
             {
                 if (e.Error != null)
                 {
-                    norbefenPlugin.SendMessage(
+                    plugin.SendMessage(
                         @"Error updating the user profile!. The system will continue to try again automatically.");
                     return;
                 }
             }
             else
             {
-                norbefenPlugin.UserProfile = (NorbefenUserProfile)e.Result;
+                plugin.UserProfile = (NorbefenUserProfile)e.Result;
             }
         }
 
@@ -197,7 +198,8 @@ namespace Norbefen.ESignal.Plugin.Controllers
         private void bwAccounts_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            if (e == null || worker == null || norbefenPlugin == null)
+            NorbefenPlugin plugin = norbefenPlugin;
+            if (e == null || worker == null || plugin == null)
             {
                 return;
             }
@@ -206,13 +208,13 @@ namespace Norbefen.ESignal.Plugin.Controllers
             {
                 if (e.Error != null)
                 {
-                    norbefenPlugin.SendMessage(@"Error updating the user accounts! The system will continue to try again automatically.");
+                    plugin.SendMessage(@"Error updating the user accounts! The system will continue to try again automatically.");
                     return;
                 }
             }
             else
             {
-                norbefenPlugin.sendAccountsToApp((List<NorbefenBalance>)e.Result);
+                plugin.sendAccountsToApp((List<NorbefenBalance>)e.Result);
             }
         }
         
@@ -247,7 +249,8 @@ namespace Norbefen.ESignal.Plugin.Controllers
         private void bwOrders_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            if (e == null || worker == null || norbefenPlugin == null)
+            NorbefenPlugin plugin = norbefenPlugin;
+            if (e == null || worker == null || plugin == null)
             {
                 return;
             }
@@ -264,7 +267,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
             }
             else
             {
-                norbefenPlugin.sendOrdersToApp((List<NorbefenOrder>)e.Result);
+                plugin.sendOrdersToApp((List<NorbefenOrder>)e.Result);
             }
         }
 
@@ -278,7 +281,8 @@ namespace Norbefen.ESignal.Plugin.Controllers
         private void bwPositions_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            if (e == null || norbefenPlugin == null || worker == null)
+            NorbefenPlugin plugin = norbefenPlugin;
+            if (e == null || plugin == null || worker == null)
             {
                 return;
             }
@@ -287,13 +291,13 @@ namespace Norbefen.ESignal.Plugin.Controllers
             {
                 if (e.Error != null)
                 {
-                    norbefenPlugin.SendMessage(@"Error updating the user positions! The system will continue to try again automatically.");
+                    plugin.SendMessage(@"Error updating the user positions! The system will continue to try again automatically.");
                     return;
                 }
             }
             else
             {
-                norbefenPlugin.sendPositionsToApp((List<NorbefenPosition>)e.Result);
+                plugin.sendPositionsToApp((List<NorbefenPosition>)e.Result);
             }
 
 

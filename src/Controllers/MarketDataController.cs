@@ -29,8 +29,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
             
                 List<NorbefenQuote> quotes = GetQuotesForSymbols(new List<string>() { symbol }, settings);
 
-                // Only the first quote is used. An empty list, including one left by a failed
-                // request, yields null.
+                // Only the first quote is used. An empty list yields null; a failed request throws.
                 if (quotes != null && quotes.Count > 0)
                 {
                     return quotes.ElementAt(0);
@@ -47,8 +46,8 @@ namespace Norbefen.ESignal.Plugin.Controllers
         public static List<NorbefenQuote> GetQuotesForSymbols(List<string> symbols, NorbefenConnectionSettings settings)
         {
             string urlQuote = NorbefenApplicationConstants.BASE_URI + NorbefenApplicationConstants.URI_GET_QUOTES;
-            // The list exists before the try, so quotes parsed before a failure are still
-            // returned. An error never reaches the caller; it only shortens the list.
+            // Any network, HTTP or parse error is thrown to the caller, so a returned list is
+            // complete.
             List<NorbefenQuote> quotesList = new List<NorbefenQuote>();
             try
             {
@@ -86,8 +85,8 @@ namespace Norbefen.ESignal.Plugin.Controllers
                         // exactly one day after it. The resulting DateTime has Kind Unspecified.
                         DateTime startDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
 
-                        // Symbol is read without a null check, so a quote element lacking it ends
-                        // the batch. Only the quotes added before it are kept.
+                        // Symbol is read without a null check, so a quote element lacking it fails
+                        // the whole call.
                         quoteData.Symbol = xml.Element("symbol").Value;
                         if (xml.Element("trade_date") != null)
                         {
@@ -216,7 +215,7 @@ namespace Norbefen.ESignal.Plugin.Controllers
                         }
                         if (xml.Element("last_split_date") != null)
                         {
-                            quoteData.LastSplitDate = startDate.AddMilliseconds(Convert.ToInt32(xml.Element("last_split_date").Value));
+                            quoteData.LastSplitDate = startDate.AddMilliseconds(Convert.ToDouble(xml.Element("last_split_date").Value, CultureInfo.InvariantCulture));
                         }
                         if (xml.Element("last_split_factor") != null)
                         {
@@ -256,9 +255,9 @@ namespace Norbefen.ESignal.Plugin.Controllers
             catch (Exception ex)
             {
                 String msg = "Norbefen AddIn ERROR: " + ex.Message + "\n" + ex.StackTrace;
+                throw new Exception(msg, ex);
             }
-            // Reached on success and after any network, HTTP or parse failure alike, so an empty
-            // list means nothing could be read.
+            // Reached only on success, so an empty list means no symbol has a quote.
             return quotesList;
         }
 

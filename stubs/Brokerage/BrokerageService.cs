@@ -149,7 +149,7 @@ namespace Norbefen.Stubs.Brokerage
                 string[] path = request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 lock (this)
                 {
-                    body = Route(request.HttpMethod, path, HttpUtility.ParseQueryString(form), request.Headers["Authorization"], ref status);
+                    body = Route(request.HttpMethod, path, HttpUtility.ParseQueryString(form), request.Headers["Authorization"], request.Headers["Accept"], ref status);
                 }
             }
             catch (Exception e)
@@ -166,12 +166,12 @@ namespace Norbefen.Stubs.Brokerage
             context.Response.Close();
         }
 
-        string Route(string method, string[] path, NameValueCollection form, string authorization, ref int status)
+        string Route(string method, string[] path, NameValueCollection form, string authorization, string accept, ref int status)
         {
             string route = method + " " + String.Join("/", path.Take(3));
             if (route == "POST v1/oauth/accesstoken")
             {
-                return IssueToken(form["code"], ref status);
+                return IssueToken(form["code"], accept, ref status);
             }
 
             if (authorization == null || !authorization.StartsWith("Bearer ") || !tokens.Contains(authorization.Substring(7)))
@@ -230,7 +230,7 @@ namespace Norbefen.Stubs.Brokerage
             return new XElement("fault", "Not found").ToString();
         }
 
-        string IssueToken(string code, ref int status)
+        string IssueToken(string code, string accept, ref int status)
         {
             if (String.IsNullOrEmpty(code))
             {
@@ -240,10 +240,16 @@ namespace Norbefen.Stubs.Brokerage
 
             string token = Guid.NewGuid().ToString("N");
             tokens.Add(token);
+            string issuedAt = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", Invariant), scope = "read write trade market stream";
+            // The reply honours the Accept header: XML when that is asked for, else flat JSON.
+            if (accept != null && accept.Contains("xml"))
+            {
+                return new XElement("accesstoken", new XElement("access_token", token), new XElement("expires_in", tokenLifetime),
+                    new XElement("issued_at", issuedAt), new XElement("scope", scope), new XElement("status", "approved")).ToString();
+            }
             // Flat JSON, and no value holds a comma: the plug-in splits the reply on commas.
             return "{\"access_token\":\"" + token + "\",\"expires_in\":\"" + tokenLifetime +
-                   "\",\"issued_at\":\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", Invariant) +
-                   "\",\"scope\":\"read write trade market stream\",\"status\":\"approved\"}";
+                   "\",\"issued_at\":\"" + issuedAt + "\",\"scope\":\"" + scope + "\",\"status\":\"approved\"}";
         }
 
         string CreateOrder(string accountNumber, NameValueCollection form)

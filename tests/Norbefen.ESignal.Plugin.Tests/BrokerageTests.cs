@@ -59,6 +59,7 @@ namespace Norbefen.ESignal.Plugin.Tests
             Connect();
 
             Assert.Equal("XYZ", Plugin.MapSymbolFrom(new InputSymbol("XYZ")));
+            Assert.Equal("ABCD", Plugin.MapSymbolFrom(new InputSymbol("ABCD")));
             Assert.Equal(Call, Plugin.MapSymbolFrom(new InputSymbol("O:XYZ 27A45.00D15")));
             Assert.Null(Plugin.MapSymbolFrom(new InputSymbol("NOPE")));
             Assert.Equal("", Plugin.MapSymbolFrom(new InputSymbol("")));
@@ -166,7 +167,7 @@ namespace Norbefen.ESignal.Plugin.Tests
             Assert.StartsWith("Norbefen AddIn ERROR (GetUserOrders): Error occured refreshing account data.", Assert.Throws<Exception>(() => UserController.GetUserOrders(refused)).Message);
             Assert.StartsWith("Norbefen AddIn ERROR (GetUserPositions): Error occured refreshing account data.", Assert.Throws<Exception>(() => UserController.GetUserPositions(refused)).Message);
             Assert.StartsWith("Norbefen AddIn ERROR (GetUserBalances): ", Assert.Throws<Exception>(() => UserController.GetUserBalances(refused)).Message);
-            Assert.Empty(MarketDataController.GetQuotesForSymbols(new System.Collections.Generic.List<string> { "XYZ" }, refused));
+            Assert.StartsWith("Norbefen AddIn ERROR: ", Assert.Throws<Exception>(() => MarketDataController.GetQuotesForSymbols(new System.Collections.Generic.List<string> { "XYZ" }, refused)).Message);
         }
     }
 }

@@ -19,12 +19,15 @@ namespace Norbefen.ESignal.Plugin.Tests
         [Fact]
         public void OptionSymbols_ConvertBothWays()
         {
-            // A day suffix gives the day; without it, the first Saturday on or after the 15th.
+            // A day suffix gives the day; without it, the Saturday after the third Friday.
             Assert.Equal("XYZ270115C00045000", PluginHelper.ConvertToNorbefenOptionSymbol("O:XYZ 27A45.00D15"));
             Assert.Equal("XYZ270116P00040000", PluginHelper.ConvertToNorbefenOptionSymbol("O:XYZ 27M40"));
+            Assert.Equal("XYZ270522C00040000", PluginHelper.ConvertToNorbefenOptionSymbol("O:XYZ 27E40"));
             Assert.Equal("XYZ", PluginHelper.ConvertToNorbefenOptionSymbol("XYZ"));
+            Assert.Equal("X", PluginHelper.ConvertToNorbefenOptionSymbol("X"));
             Assert.Equal("XYZ270115C00045000", PluginHelper.ConvertToNorbefenOptionSymbol(new InputSymbol("O:XYZ 27A45.00D15")));
             Assert.Equal("AB270417P00012500", PluginHelper.ConvertToNorbefenOptionSymbol(new InputSymbol("O:AB 27P12.5")));
+            Assert.Equal("AB270522P00012500", PluginHelper.ConvertToNorbefenOptionSymbol(new InputSymbol("O:AB 27Q12.5")));
             Assert.Equal("", PluginHelper.ConvertToNorbefenOptionSymbol(new InputSymbol("XYZ")));
 
             Assert.Equal("O:XYZ 27A45.00D15", PluginHelper.ConvertToESignalOptionSymbol("XYZ270115C00045000"));

@@ -96,6 +96,11 @@ namespace Norbefen.ESignal.Plugin.Tests
 
             Assert.True(UpdatedTicket(OrderTicketMode.Multileg, TypeOf(plugin, "Even")).Amount.IsReadonly);
             Assert.False(UpdatedTicket(OrderTicketMode.Multileg, TypeOf(plugin, "Net Debit")).Amount.IsReadonly);
+
+            // The user switches the same ticket from Market to Net Credit.
+            ticket.Type.Value = TypeOf(plugin, "Net Credit");
+            plugin.UpdateControls(ticket);
+            Assert.False(ticket.Amount.IsReadonly);
         }
     }
 }
